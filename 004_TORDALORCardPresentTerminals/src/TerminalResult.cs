@@ -1,0 +1,35 @@
+namespace TORDALOR.CardPresent.Terminals
+{
+	public enum CardType
+	{
+		Visa,
+		MasterCard,
+		Discover,
+		Amex,
+		Other
+	}
+
+	/// <summary>
+	/// Error is the first member and so the default value, meaning an unset status reads as Error.
+	/// </summary>
+	public enum TransactionStatus
+	{
+		Error,
+		Approved,
+		Declined,
+		Canceled
+	}
+
+	/// <summary>
+	/// Contains the status of a terminal card read.
+	/// </summary>
+	public enum CardStatus
+	{
+		CardInserted,
+		CardRemoved,
+		ChipError,
+		CardSwiped,
+		SwipError,
+		UnknowError
+	}
+}

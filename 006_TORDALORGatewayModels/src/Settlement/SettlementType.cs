@@ -1,0 +1,12 @@
+namespace TORDALOR.Gateway.Models.Settlement
+{
+    /// <summary>
+    /// Settlement categories.
+    /// </summary>
+    public enum SettlementType
+    {
+        Bankcard,
+        PurchaseCard,
+        ACH
+    }
+}

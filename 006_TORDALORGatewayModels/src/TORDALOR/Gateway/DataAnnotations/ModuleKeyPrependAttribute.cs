@@ -1,0 +1,17 @@
+using System;
+
+namespace TORDALOR.Gateway.DataAnnotations
+{
+    /// <summary>
+    /// Gives a key prefix for the properties of a nested object, as with "C_" or "C_SHIP_".
+    /// </summary>
+    public class ModuleKeyPrependAttribute : Attribute
+    {
+        public ModuleKeyPrependAttribute(String text)
+        {
+            Text = text;
+        }
+
+        public String Text { get; private set; }
+    }
+}

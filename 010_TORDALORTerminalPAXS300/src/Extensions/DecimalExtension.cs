@@ -1,0 +1,24 @@
+using System;
+using System.Linq;
+
+namespace TORDALOR.Terminal.PAX.S300.Extensions
+{
+    public static class DecimalExtension
+    {
+        /// <summary>
+        /// Cuts off any fraction of a cent instead of rounding, so 1.239 becomes "123", and the
+        /// result carries no group separators.
+        /// </summary>
+        public static String ToPennies(this Decimal amount)
+        {
+            var a = (amount * 100).ToString();
+
+            if (a.Contains('.'))
+            {
+                a = a.Substring(0, a.IndexOf('.'));
+            }            
+
+            return a;
+        }
+    }
+}
