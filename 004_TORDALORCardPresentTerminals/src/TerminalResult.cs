@@ -10,11 +10,11 @@ namespace TORDALOR.CardPresent.Terminals
 	}
 
 	/// <summary>
-	/// Error is the first member and so the default value, meaning an unset status reads as Error.
+	/// Failed is the first member and so the default value, meaning an unset status reads as Failed.
 	/// </summary>
 	public enum TransactionStatus
 	{
-		Error,
+		Failed,
 		Approved,
 		Declined,
 		Canceled

@@ -1,16 +1,19 @@
 namespace TORDALOR.CardPresent.Terminals
 {
+	/// <summary>
+	/// The numbers are read by callers: 0 offline, 1 ready, 2 processing, 3 busy, 4 update required.
+	/// </summary>
 	public enum TerminalStatusCode
 	{
-		NotConnected,
+		Offline = 0,
 
-		Connected,
+		Ready = 1,
 
-		Connecting,
+		Processing = 2,
 
-		Disconnecting,
+		Busy = 3,
 
-		Disconnected
+		UpdateRequired = 4
 	}
 
 	/// <summary>

@@ -48,12 +48,12 @@ namespace TORDALOR.Gateway.Client
         }
 
         /// <summary>
-        /// Overwrites any code the caller set with Refund, and changes the caller's request object
+        /// Overwrites any code the caller set with CreditByReference, and changes the caller's request object
         /// in place before it is posted.
         /// </summary>
         public async Task<VirtualCheckResult> RefundTransaction(string accessToken, string reference, VirtualCheckRefundRequest request, SystemInfo systemInfo = null, GatewayCredentials gatewayCredentials = null)
         {
-            request.TransactionCode = TransactionCode.Refund;
+            request.TransactionCode = TransactionCode.CreditByReference;
             return await HttpUtility.PostAsync<VirtualCheckRefundRequest, VirtualCheckResult>(
                 $"{url}/{reference}", request, systemInfo, clientId, clientKey, accessToken, gatewayCredentials);
         }

@@ -64,12 +64,12 @@ namespace TORDALOR.Gateway.Client
         }
 
         /// <summary>
-        /// The Refund code is forced onto the caller's request object, changing it. The refund is
+        /// The CreditByReference code is forced onto the caller's request object, changing it. The refund is
         /// posted as a new action under the original reference.
         /// </summary>
         public async Task<BankcardResult> RefundTransaction(string accessToken, string reference, BankcardRefundRequest request, SystemInfo systemInfo = null, GatewayCredentials gatewayCredentials = null)
         {
-            request.TransactionCode = TransactionCode.Refund; 
+            request.TransactionCode = TransactionCode.CreditByReference; 
             return await HttpUtility.PostAsync<BankcardRefundRequest, BankcardResult>(
                 url + "/" + reference, request, systemInfo, clientId, clientKey, accessToken, gatewayCredentials);
         }

@@ -24,12 +24,12 @@ namespace TORDALOR.Gateway.Client
         }
 
         /// <summary>
-        /// Any settlement type other than Ach goes to the bankcard batch URL, so a new type would
+        /// Any settlement type other than ACH goes to the bankcard batch URL, so a new type would
         /// settle as a card batch. A null timeout keeps the HttpClient default.
         /// </summary>
         public async Task<SettlementResult> SettleBatch(string accessToken, SettlementRequest settlementRequest, TimeSpan? timeout = null, SystemInfo systemInfo = null, GatewayCredentials gatewayCredentials = null)
         {
-            var url = settlementRequest.SettlementType == SettlementType.Ach ? achBatchUrl : bankcardBatchUrl;
+            var url = settlementRequest.SettlementType == SettlementType.ACH ? achBatchUrl : bankcardBatchUrl;
             return await HttpUtility.PostAsync<SettlementRequest, SettlementResult>($"{url}/Current", settlementRequest, systemInfo, clientId, clientKey, accessToken, gatewayCredentials, timeout);
         }
     }

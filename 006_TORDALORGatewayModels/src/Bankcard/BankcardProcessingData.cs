@@ -1,7 +1,6 @@
 namespace TORDALOR.Gateway.Models.Bankcard
 {
     using TORDALOR.Gateway.DataAnnotations;
-    using TORDALOR.Gateway.Models.ElectronicCheck;
     using TORDALOR.Gateway.Models.Recurrence;
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TORDALOR.Gateway.Data;
 using TORDALOR.Gateway.DataAnnotations;
 using TORDALOR.Gateway.Models.Attributes;
 using System.Collections.Generic;
@@ -52,10 +51,10 @@ namespace TORDALOR.Gateway.Models.Bankcard
         /// </summary>
         private readonly TransactionCode[] VALID_CODES = new[]
         {
-            TransactionCode.Authorization,
-            TransactionCode.Sale,
-            TransactionCode.Credit,
-            TransactionCode.Force
+            Gateway.TransactionCode.Authorization,
+            Gateway.TransactionCode.Sale,
+            Gateway.TransactionCode.Credit,
+            Gateway.TransactionCode.Force
         };
         public BankcardProcessingRequest()
         {
@@ -91,7 +90,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
             {
                 yield return new ValidationResult(
                     "You must supply one and only one of the following entities: Retail or ECommerce",
-                    new[] { nameof(this.ProcessingData) });
+                    new[] { "ProcessingData" });
             }
 
             // TransactionCode.Value throws if the code is null, so it must be set before
@@ -105,7 +104,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
 
             // The authorization code check for Force applies only to Retail; ECommerce and
             // HealthCare Force requests skip it.
-            if (TransactionCode.Value == TransactionCode.Force &&
+            if (TransactionCode.Value == Gateway.TransactionCode.Force &&
                 Retail != null &&
                 string.IsNullOrWhiteSpace(Retail.AuthorizationCode))
             {

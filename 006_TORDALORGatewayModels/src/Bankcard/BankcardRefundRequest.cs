@@ -25,7 +25,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
         [ModuleKey(TagName = "T_AMT", DefaultValue = "0.00")]
         [Range(0, double.MaxValue, ErrorMessage = "Invalid Amount")]
         public decimal? Amount { get; set; }
-        ProcessingType? IProcessingRequest.ProcessingType => Gateway.ProcessingType.Retail;
+        ProcessingType? IProcessingRequest.ProcessingType => Models.ProcessingType.Retail;
 
         IEnumerable<ValidationResult> IValidatableObject.Validate(ValidationContext validationContext)
         {

@@ -32,7 +32,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
         public EmvRejectionCode? EmvRejectionCode { get; set; }
 
 
-        ProcessingType? IProcessingRequest.ProcessingType => Gateway.ProcessingType.Retail;
+        ProcessingType? IProcessingRequest.ProcessingType => Models.ProcessingType.Retail;
 
         IEnumerable<ValidationResult> IValidatableObject.Validate(ValidationContext validationContext)
         {

@@ -2,7 +2,6 @@ namespace TORDALOR.Gateway.Models.Bankcard
 {
     using System.ComponentModel.DataAnnotations;
     using TORDALOR.Gateway.DataAnnotations;
-    using TORDALOR.Gateway.Models.ElectronicCheck;
     using TORDALOR.Gateway.Models.Attributes;
 
     /// <summary>

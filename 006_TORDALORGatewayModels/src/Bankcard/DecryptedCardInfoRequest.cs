@@ -1,6 +1,5 @@
 namespace TORDALOR.Gateway.Models.Bankcard
 {
-    using TORDALOR.Gateway.Models.ElectronicCheck;
 
     /// <summary>
     /// Input for card decryption carrying track data, a source id and tag text.

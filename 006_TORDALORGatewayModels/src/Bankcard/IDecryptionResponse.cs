@@ -1,4 +1,3 @@
-using TORDALOR.Gateway.Models.Bankcard.Level2;
 
 namespace TORDALOR.Gateway.Models.Bankcard
 {

@@ -1,12 +1,9 @@
 using TORDALOR.Gateway.DataAnnotations;
-using TORDALOR.Gateway.Models.Bankcard.Level2;
-using TORDALOR.Gateway.Models.Bankcard.Level3;
 using TORDALOR.Gateway.Models.Attributes;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text;
 using System;
-using TORDALOR.Gateway.ExtraDataMappers;
 
 namespace TORDALOR.Gateway.Models.Bankcard
 {

@@ -12,7 +12,7 @@ namespace TORDALOR.Gateway.Models.VirtualCheck
     /// </summary>
     public class VirtualCheckRefundRequest : IProcessingRequest, IValidatableObject, ILoggableRequest
     {
-        ProcessingType? IProcessingRequest.ProcessingType => Gateway.ProcessingType.ACH;
+        ProcessingType? IProcessingRequest.ProcessingType => Models.ProcessingType.ACH;
 
         [Required]
         [ModuleKey(TagName = "T_AMT", DefaultValue = "0.00")]

@@ -30,7 +30,7 @@ namespace TORDALOR.Gateway.Models.VirtualCheck
         [SimpleText]
         public string DeviceId { get; set; }
 
-        ProcessingType? IProcessingRequest.ProcessingType => Gateway.ProcessingType.Retail;
+        ProcessingType? IProcessingRequest.ProcessingType => Models.ProcessingType.Retail;
 
         IEnumerable<ValidationResult> IValidatableObject.Validate(ValidationContext validationContext)
         {

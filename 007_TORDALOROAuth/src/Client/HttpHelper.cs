@@ -174,7 +174,7 @@ namespace TORDALOR.OAuth.Client
             // The signed string is verb, url, nonce and body joined with no separator; a null body
             // adds nothing, so GET and body-less DELETE sign only the first three.
             string hashString = verb + url + nonce + messageBody;
-            return HmacExtensions.CreateHMAC(hashString, privateKey);
+            return HmacExtensions.CreateHMAC(hashString, privateKey, HashType.SHA256);
         }
     }
 }

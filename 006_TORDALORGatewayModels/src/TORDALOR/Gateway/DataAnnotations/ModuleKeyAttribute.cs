@@ -8,6 +8,13 @@ namespace TORDALOR.Gateway.DataAnnotations
     /// </summary>
     public class ModuleKeyAttribute : Attribute
     {
+        /// <summary>
+        /// For the named form, [ModuleKey(TagName = ...)]; TagName is the same key as fieldName.
+        /// </summary>
+        public ModuleKeyAttribute()
+        {
+        }
+
         public ModuleKeyAttribute(String fieldName, String format = null, Boolean ignoreIfZero = false, Boolean reverseBoolean = false)
         {
             FieldName = fieldName;
@@ -23,5 +30,8 @@ namespace TORDALOR.Gateway.DataAnnotations
         public String Format { get; private set; }
         public Boolean IgnoreIfZero { get; private set; }
         public Boolean ReverseBoolean { get; private set; }
+        public String TagName { get { return FieldName; } set { FieldName = value; } }
+        public Boolean Required { get; set; }
+        public String DefaultValue { get; set; }
     }
 }

@@ -7,11 +7,19 @@ namespace TORDALOR.Gateway.DataAnnotations
     /// </summary>
     public class ModuleKeyPrependAttribute : Attribute
     {
+        /// <summary>
+        /// For the named form, [ModuleKeyPrepend(ModuleName = ...)]; ModuleName is the same prefix as text.
+        /// </summary>
+        public ModuleKeyPrependAttribute()
+        {
+        }
+
         public ModuleKeyPrependAttribute(String text)
         {
             Text = text;
         }
 
         public String Text { get; private set; }
+        public String ModuleName { get { return Text; } set { Text = value; } }
     }
 }
