@@ -8,14 +8,13 @@ using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Terminals.Logging;
 using TORDALOR.CardPresent.Transactions;
 using TORDALOR.Gateway.Client;
-using TORDALOR.Gateway.Client.Interfaces;
 using TORDALOR.Gateway.Models;
 using TORDALOR.OAuth.Client;
 using TORDALOR.OAuth.Models;
 using TORDALOR.Security.Cryptography;
-using TORDALOR.Serialization;
 using System;
 using System.Threading.Tasks;
+using TransactionResponse = TORDALOR.CardPresent.Transactions.TransactionResponse;
 
 namespace TORDALOR.CardPresent
 {
@@ -310,7 +309,7 @@ namespace TORDALOR.CardPresent
                 }
                 else
                 {
-                    return new TerminalStatus { StatusCode = TerminalStatusCode.OFFLINE };
+                    return new TerminalStatus { StatusCode = TerminalStatusCode.Offline };
                 }
             }
         }
@@ -471,7 +470,7 @@ namespace TORDALOR.CardPresent
             // T needs a public parameterless constructor; the generic constraint does not enforce
             // this, so it fails only at run time.
             var response = Activator.CreateInstance<T>();
-            response.Status = TransactionStatus.FAILED;
+            response.Status = Terminals.TransactionStatus.Failed;
             response.Code = errorCode;
             response.Message = message;
             return response;

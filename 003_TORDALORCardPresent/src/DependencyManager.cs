@@ -1,4 +1,7 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
+using Unity.Resolution;
 using TORDALOR.CardPresent.Logging;
 using TORDALOR.CardPresent.Services;
 using TORDALOR.CardPresent.Settings;
@@ -7,6 +10,7 @@ using TORDALOR.OAuth.Client;
 using System.Collections.Generic;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using ICredentials = TORDALOR.CardPresent.Settings.ICredentials;
 
 namespace TORDALOR.CardPresent
 {
@@ -47,7 +51,7 @@ namespace TORDALOR.CardPresent
                 .RegisterInstance<ILogger>(logger);
         }
 
-        private static LifetimeManager Singleton()
+        private static ContainerControlledLifetimeManager Singleton()
         {
             return new ContainerControlledLifetimeManager();
         }

@@ -63,7 +63,7 @@ namespace TORDALOR.CardPresent
                     TrackData = new TrackData
                     {
                         Value = transactionData.TrackData,
-                        Format = TrackDataFormat.Encrypted,
+                        Format = TrackDataFormat.MagtekEncrypted,
                         IsContactless = transactionData.IsContactlessMagStripe
                     }
                 }
@@ -146,14 +146,14 @@ namespace TORDALOR.CardPresent
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.CREATE
+                        Operation = Models.VaultOperation.Create
                     };
                 }
                 if (request.VaultOperation.Equals(Enums.VaultOperations.UPDATE.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.UPDATE,
+                        Operation = Models.VaultOperation.Update,
                         Token = request.VaultToken
                     };
                 }
@@ -161,7 +161,7 @@ namespace TORDALOR.CardPresent
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.RETRIEVE,
+                        Operation = Models.VaultOperation.Read,
                         Token = request.VaultToken
                     };
                 }
@@ -217,14 +217,14 @@ namespace TORDALOR.CardPresent
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.CREATE
+                        Operation = Models.VaultOperation.Create
                     };
                 }
                 if (request.VaultOperation.Equals(Enums.VaultOperations.UPDATE.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.UPDATE,
+                        Operation = Models.VaultOperation.Update,
                         Token = request.VaultToken
                     };
                 }
@@ -232,7 +232,7 @@ namespace TORDALOR.CardPresent
                 {
                     model.Vault = new VaultRequest
                     {
-                        Operation = VaultOperation.RETRIEVE,
+                        Operation = Models.VaultOperation.Read,
                         Token = request.VaultToken
                     };
                 }
@@ -254,13 +254,13 @@ namespace TORDALOR.CardPresent
             switch (entryMode)
             {
                 case Terminals.EntryMode.Manual:
-                    mode = Models.Bankcard.EntryMode.Manual;
+                    mode = Models.Bankcard.EntryMode.ManualEntry;
                     break;
-                case Terminals.EntryMode.Insert:
-                    mode = Models.Bankcard.EntryMode.ICC;
+                case Terminals.EntryMode.Chip:
+                    mode = Models.Bankcard.EntryMode.Insert;
                     break;
-                case Terminals.EntryMode.Fallback:
-                    mode = Models.Bankcard.EntryMode.ICC;
+                case Terminals.EntryMode.FallbackSwipe:
+                    mode = Models.Bankcard.EntryMode.Insert;
                     break;
                 case Terminals.EntryMode.Swipe:
                     mode = Models.Bankcard.EntryMode.Swipe;
@@ -387,12 +387,12 @@ namespace TORDALOR.CardPresent
         {
             switch(transactionCode)
             {
-                case Terminals.TransactionCode.Prior:
+                case Terminals.TransactionCode.Sale:
                     return Gateway.TransactionCode.Sale;
-                case Terminals.TransactionCode.Return:
-                    return Gateway.TransactionCode.Return;
+                case Terminals.TransactionCode.Authorization:
+                    return Gateway.TransactionCode.Authorization;
                 case Terminals.TransactionCode.Refund:
-                    return Gateway.TransactionCode.Refund;
+                    return Gateway.TransactionCode.Credit;
                 default:
                     throw new Exception(String.Format("Unable to convert Transaction Type {0} to Transaction Code", transactionCode));
             }
@@ -402,16 +402,16 @@ namespace TORDALOR.CardPresent
         {
             switch (transactionCode)
             {
-                case Terminals.FullTransactionCode.Prior:
+                case Terminals.FullTransactionCode.Sale:
                     return Gateway.TransactionCode.Sale;
-                case Terminals.FullTransactionCode.Return:
-                    return Gateway.TransactionCode.Return;
+                case Terminals.FullTransactionCode.Force:
+                    return Gateway.TransactionCode.Force;
                 case Terminals.FullTransactionCode.Refund:
-                    return Gateway.TransactionCode.Refund;
-                case Terminals.FullTransactionCode.Auth:
-                    return Gateway.TransactionCode.Auth;
-                case Terminals.FullTransactionCode.Returns:
-                    return Gateway.TransactionCode.Returns;
+                    return Gateway.TransactionCode.Credit;
+                case Terminals.FullTransactionCode.Authorization:
+                    return Gateway.TransactionCode.Authorization;
+                case Terminals.FullTransactionCode.Void:
+                    return Gateway.TransactionCode.Void;
                 case Terminals.FullTransactionCode.Capture:
                     return Gateway.TransactionCode.Capture;
                 default:

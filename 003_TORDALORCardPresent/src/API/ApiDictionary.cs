@@ -13,7 +13,7 @@ namespace TORDALOR.CardPresent.API
     [ComSourceInterfaces(typeof(IApiDictionaryEvents))]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("F316CDD8-0919-4D32-BE6E-B549AD5A5927")]
-    public class ApiDictionary : Dictionary<string, string>, IApiDictionary, Terminals.ISettings
+    public class ApiDictionary : Dictionary<string, string>, IApiDictionary, CardPresent.Terminals.ISettings
     {
         /// <summary>
         /// Returns null for a missing key instead of throwing, which Deserialize treats as "not

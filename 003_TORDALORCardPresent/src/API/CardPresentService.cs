@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json.Linq;
 using TORDALOR.CardPresent.API.Settings;
 using TORDALOR.CardPresent.API.Terminals;

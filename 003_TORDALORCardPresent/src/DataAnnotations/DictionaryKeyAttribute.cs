@@ -3,7 +3,7 @@ using System;
 namespace TORDALOR.CardPresent.DataAnnotations
 {
     /// <summary>
-    /// Maps a property to a dictionary key. IsRequired defaults to true, so any attributed property
+    /// Maps a property to a dictionary key. IsRequired defaults to false; a required property
     /// without a value or default fails deserialization.
     /// </summary>
     public class DictionaryKeyAttribute : Attribute
@@ -13,10 +13,10 @@ namespace TORDALOR.CardPresent.DataAnnotations
         public string DefaultValue { get; private set; }
         public bool AllUpperCase { get; private set; }
 
-        public DictionaryKeyAttribute(string key, string defaultValue = null, bool isRequired = true, bool allUpperCase = false)
+        public DictionaryKeyAttribute(string key, string defaultValue = null, bool required = false, bool allUpperCase = false)
         {
             this.Key = key;
-            this.IsRequired = isRequired;
+            this.IsRequired = required;
             this.DefaultValue = defaultValue;
             this.AllUpperCase = allUpperCase;
         }

@@ -8,6 +8,7 @@ using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Transactions;
 using TORDALOR.Gateway.Models;
 using TORDALOR.Gateway.Models.Bankcard;
+using TransactionResponse = TORDALOR.CardPresent.Transactions.TransactionResponse;
 using TORDALOR.Gateway.Models.Settlement;
 
 namespace TORDALOR.CardPresent.Services
@@ -353,7 +354,7 @@ namespace TORDALOR.CardPresent.Services
             {
                 terminalResponse = new TransactionResponse
                 {
-                    Status = TransactionStatus.Declined,
+                    Status = Terminals.TransactionStatus.Declined,
                     Code = (acknowledgment as RejectionResponse).RejectionCode.ToString(),
                     Message = (acknowledgment as RejectionResponse).RejectionMessage
                 };
@@ -364,7 +365,7 @@ namespace TORDALOR.CardPresent.Services
                 // fields and tags are not filled in.
                 terminalResponse = new TransactionResponse
                 {
-                    Status = TransactionStatus.Error,
+                    Status = Terminals.TransactionStatus.Failed,
                     Code = ((int)(acknowledgment as ErrorResponse).ErrorCode).ToString(),
                     Message = (acknowledgment as ErrorResponse).ErrorCode.GetDescription(),
                 };
@@ -403,7 +404,7 @@ namespace TORDALOR.CardPresent.Services
                     terminalResponse.CurrencyCode = transactionData.CurrencyCode;
 
                     // whether the card was entered manually, swiped or encrypted
-                    terminalResponse.EntryMode = transactionData.EntryMode;
+                    terminalResponse.EntryMode = (Transactions.EntryMode)transactionData.EntryMode;
 
                     // the expiration date of the card the transaction was processed with
                     terminalResponse.ExpirationDate = transactionData.CardExpirationDate;
@@ -452,7 +453,7 @@ namespace TORDALOR.CardPresent.Services
                     if (transactionRequest.VaultOperation.Equals(Enums.VaultOperations.UPDATE.ToString(),
                             StringComparison.OrdinalIgnoreCase) &&
                         !string.IsNullOrWhiteSpace(transactionRequest.VaultToken) &&
-                        gatewayResult.VaultResponse.Status == VaultTransactionStatus.Success)
+                        gatewayResult.VaultResponse.Status == TORDALOR.Gateway.Models.Bankcard.VaultTransactionStatus.Success)
                     {
                         terminalResponse.VaultToken = transactionRequest.VaultToken;
                     }

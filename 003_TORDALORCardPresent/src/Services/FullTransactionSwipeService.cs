@@ -5,6 +5,7 @@ using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Transactions;
 using TORDALOR.Gateway.Models;
 using TORDALOR.Gateway.Models.Bankcard;
+using TransactionResponse = TORDALOR.CardPresent.Transactions.TransactionResponse;
 
 namespace TORDALOR.CardPresent.Services
 {
@@ -222,7 +223,7 @@ namespace TORDALOR.CardPresent.Services
                 if (transactionRequest.VaultOperation.Equals(Enums.VaultOperations.UPDATE.ToString(),
                         StringComparison.OrdinalIgnoreCase) &&
                     !string.IsNullOrWhiteSpace(transactionRequest.VaultToken) &&
-                    gatewayResult.VaultResponse.Status == VaultTransactionStatus.Success)
+                    gatewayResult.VaultResponse.Status == TORDALOR.Gateway.Models.Bankcard.VaultTransactionStatus.Success)
                 {
                     terminalResponse.VaultToken = transactionRequest.VaultToken;
                 }
@@ -242,15 +243,15 @@ namespace TORDALOR.CardPresent.Services
         /// <returns>CardPresent.Transactions.EntryMode enum</returns>
         private Transactions.EntryMode? ConvertEntryMode(TORDALOR.Gateway.Models.Bankcard.EntryMode? entrymode)
         {
-            // Only MANUAL and SWIPE are mapped. Every other gateway entry mode, and a missing one,
+            // Only ManualEntry and Swipe are mapped. Every other gateway entry mode, and a missing one,
             // becomes null.
             if (entrymode.HasValue)
             {
                 switch (entrymode)
                 {
-                    case TORDALOR.Gateway.Models.Bankcard.EntryMode.MANUAL:
+                    case TORDALOR.Gateway.Models.Bankcard.EntryMode.ManualEntry:
                         return Transactions.EntryMode.MAN;
-                    case TORDALOR.Gateway.Models.Bankcard.EntryMode.SWIPE:
+                    case TORDALOR.Gateway.Models.Bankcard.EntryMode.Swipe:
                         return Transactions.EntryMode.SWP;
                     default:
                         return null;

@@ -67,8 +67,8 @@ namespace TORDALOR.CardPresent.Services
 
 		Task IGatewayProcessingService.VoidTransactionAsync(string reference, EmvRejectionCode? rejectionCode, Dictionary<string, string> tags)
 		{
-			// A missing rejection code is sent to the gateway as EmvRejectionCodeNo.
-			TORDALOR.Gateway.Models.EmvRejectionCode gatewayRejectionCode = rejectionCode.HasValue ? rejectionCode.Value.ToGatewayRejectionCode() : TORDALOR.Gateway.Models.EmvRejectionCode.EmvRejectionCodeNo;
+			// A missing rejection code is sent to the gateway as none.
+			TORDALOR.Gateway.Models.EmvRejectionCode? gatewayRejectionCode = rejectionCode.HasValue ? rejectionCode.Value.ToGatewayRejectionCode() : (TORDALOR.Gateway.Models.EmvRejectionCode?)null;
 
 			return ProcessAsync<object>(async (gatewayService, credentials, accessToken) =>
 			{
@@ -171,7 +171,7 @@ namespace TORDALOR.CardPresent.Services
 				DeviceId = settings.SoftwareId,
 				OrderNumber = request.OrderNumber,
 				TransactionCode = transactionCode.ToGatewayTransactionCode(),
-				TransactionType = TORDALOR.Gateway.Models.Bankcard.TransactionType.Sale,
+				TransactionType = TORDALOR.Gateway.Models.Bankcard.TransactionType.Retail,
 				TransactionId = request.TransactionId,
 				TransactionDate = DateTime.Now
 			};
@@ -179,8 +179,8 @@ namespace TORDALOR.CardPresent.Services
 			if (terminalResponse != null)
 			{
 				// A response carrying any EMV tags is recorded as an Emv transaction; an empty or
-				// null tag list keeps it as Sale.
-				transaction.TransactionType = terminalResponse.EmvTags != null && terminalResponse.EmvTags.Count > 0 ? TORDALOR.Gateway.Models.Bankcard.TransactionType.Emv : TORDALOR.Gateway.Models.Bankcard.TransactionType.Sale;
+				// null tag list keeps it as Retail.
+				transaction.TransactionType = terminalResponse.EmvTags != null && terminalResponse.EmvTags.Count > 0 ? TORDALOR.Gateway.Models.Bankcard.TransactionType.EMV : TORDALOR.Gateway.Models.Bankcard.TransactionType.Retail;
 				transaction.TransactionDate = terminalResponse.Timestamp;
 				transaction.Approved = terminalResponse.Status == TransactionStatus.Approved;
 				transaction.AvsResult = terminalResponse.AvsMessage;

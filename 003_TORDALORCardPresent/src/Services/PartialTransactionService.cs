@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using TORDALOR.CardPresent.Services;
 using TORDALOR.CardPresent.Terminals;
-using TORDALOR.CardPresent.Terminals.Extensions;
 using TORDALOR.CardPresent.Transactions;
 using Logging = TORDALOR.CardPresent.Logging;
 using b = TORDALOR.Gateway.Models.Bankcard;
@@ -136,7 +135,7 @@ namespace TORDALOR.CardPresent.Services
                 logger.LogDebug("Updating Gateway record");
                 await gatewayService.UpdateExternalTransactionAsCaptureAsync(gatewayReference, new b.ExternalTransactionUpdateRequest()
                 {
-                    TransactionCode = Gateway.TransactionCode.Settlement,
+                    TransactionCode = Gateway.TransactionCode.Capture,
                     Amounts = new b.ExternalTransactionAmount()
                     {
                         Total = captureResponse.ApprovedAmount

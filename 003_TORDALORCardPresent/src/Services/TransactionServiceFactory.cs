@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using TORDALOR.CardPresent.Logging;
 using t = TORDALOR.CardPresent.Terminals;

@@ -70,7 +70,7 @@ namespace TORDALOR.CardPresent.Settings
             if (value == null) return value;
 
             var TORDALOR_SALT = "SALT_PLACEHOLDER";
-            return value.Decrypt( AlgorithmType.Rijndael256, TORDALOR_SALT );
+            return value.Decrypt( AlgorithmType.AES, TORDALOR_SALT );
         }
         #endregion
 

@@ -76,6 +76,48 @@ namespace TORDALOR.CardPresent.Terminals
     }
 
     /// <summary>
+    /// WINTRUST_DATA as WinVerifyTrust takes it, for one file, with no UI and no revocation check.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct WINTRUST_DATA
+    {
+        public uint cbStruct;
+        public IntPtr pPolicyCallbackData;
+        public IntPtr pSIPClientData;
+        public UiChoice dwUIChoice;
+        public RevocationCheckFlags fdwRevocationChecks;
+        public UnionChoice dwUnionChoice;
+        public IntPtr pFile;
+        public StateAction dwStateAction;
+        public IntPtr hWVTStateData;
+        public IntPtr pwszURLReference;
+        public TrustProviderFlags dwProvFlags;
+        public UIContext dwUIContext;
+        public IntPtr pSignatureSettings;
+
+        /// <summary>
+        /// Copies the file info into unmanaged memory that the WinVerifyTrust call reads through pFile.
+        /// </summary>
+        public WINTRUST_DATA(WINTRUST_FILE_INFO fileInfo)
+        {
+            cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+            pPolicyCallbackData = IntPtr.Zero;
+            pSIPClientData = IntPtr.Zero;
+            dwUIChoice = UiChoice.NoUI;
+            fdwRevocationChecks = RevocationCheckFlags.None;
+            dwUnionChoice = UnionChoice.File;
+            pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            dwStateAction = StateAction.Ignore;
+            hWVTStateData = IntPtr.Zero;
+            pwszURLReference = IntPtr.Zero;
+            dwProvFlags = TrustProviderFlags.Safer;
+            dwUIContext = UIContext.Execute;
+            pSignatureSettings = IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
     /// Handles the allocation and deallocation of unmanaged memory.
     /// </summary>
     internal sealed class UnmanagedPointer : IDisposable
