@@ -217,6 +217,8 @@ namespace TORDALOR.Terminal.PAX.S300
             try
             {
                 TerminalSettings = new TerminalSettings(terminalSettings, logService);
+                new Connection().Connect(TerminalSettings, logService);
+                TerminalSettings.SetCashBack(terminalSettings);
                 UpdateStatus(TerminalStatusCode.Ready);
             }
             catch (Exception ex)

@@ -15,7 +15,7 @@ namespace TORDALOR.Terminal.PAX.S300.Models
         public const string TORDALORTerminalErr = "999999";
 
         public const string SignatureFileType = "jpg";
-        public const ImageType TORDALORSignatureFileType = ImageType.JPEG;
+        public const ImageType TORDALORSignatureFileType = ImageType.JPG;
         /// <summary>
         /// Communication type name used for the serial line.
         /// </summary>

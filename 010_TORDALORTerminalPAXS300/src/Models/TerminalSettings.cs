@@ -1,3 +1,4 @@
+using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Terminals.Logging;
 using TORDALOR.Terminal.PAX.S300.Extensions;
 using System;

@@ -52,7 +52,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 };
                 // On failure, the response carries only the status and batch number, and the
                 // totals stay at their defaults.
-                if (validation.Status != TransactionStatus.Successful)
+                if (validation.Status != TransactionStatus.Approved)
                 {
                     LogService.LogError(Response.Message);
                     return Response;

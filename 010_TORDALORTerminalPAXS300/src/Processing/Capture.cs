@@ -47,7 +47,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     Reference = validation.Reference,
                 };
 
-                if (validation.Status != TransactionStatus.Successful)
+                if (validation.Status != TransactionStatus.Approved)
                 {
                     logService.LogError(string.Format("{0} , {1}, {2}", Response.Code, Response.Message, Response.Reference));
                     return Response;
@@ -78,7 +78,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 if (sig.GetSignatureFlag(response))
                 {
                     Response.Signature = sig.GetSignature(logService, settings);
-                    Response.SignatureFormat = CardPresent.Terminals.ImageType.Base64;
+                    Response.SignatureFormat = CardPresent.Terminals.ImageType.JPG;
                 }
 
 

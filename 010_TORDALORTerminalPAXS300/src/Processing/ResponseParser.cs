@@ -79,13 +79,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     ValidationResult.Message = PaymentResponse.Message;
                     ValidationResult.Code = PaymentResponse.HostResponse;
                     ValidationResult.Reference = PaymentResponse.HostCode;
-                    ValidationResult.Status = TransactionStatus.Softdecline;
+                    ValidationResult.Status = TransactionStatus.Declined;
                     break;
                 case "100002":
                     ValidationResult.Message = PaymentResponse.Message;
                     ValidationResult.Code = PaymentResponse.HostResponse;
                     ValidationResult.Reference = PaymentResponse.HostCode;
-                    ValidationResult.Status = TransactionStatus.Harddecline;
+                    ValidationResult.Status = TransactionStatus.Declined;
                     break;
                 default:
                     ValidationResult.Message = PaymentResponse.ResultTxt;
@@ -212,7 +212,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 case "000100":
                     ValidationResult.Message = Response.Message;
                     ValidationResult.Code = Response.HostResponse;
-                    ValidationResult.Status = TransactionStatus.Softdecline;
+                    ValidationResult.Status = TransactionStatus.Declined;
                     ValidationResult.Reference = Response.HostCode;
                     break;
                 default:
@@ -352,13 +352,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 case "VISA":
                     return CardType.Visa;
                 case "MASTERCARD":
-                    return CardType.Mastercard;
+                    return CardType.MasterCard;
                 case "DISCOVER":
                     return CardType.Discover;
                 case "AMEX":
                     return CardType.Amex;
                 default:
-                    return CardType.Others;
+                    return CardType.Other;
             }
         }
         /// <summary>
@@ -383,13 +383,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             switch (Emode)
             {
                 case "0":
-                    result = CardPresent.Terminals.EntryMode.SwipeFallBack;
+                    result = CardPresent.Terminals.EntryMode.FallbackSwipe;
                     break;
                 case "1":
-                    result = CardPresent.Terminals.EntryMode.Tap;
+                    result = CardPresent.Terminals.EntryMode.Contactless;
                     break;
                 case "2":
-                    result = CardPresent.Terminals.EntryMode.Insert;
+                    result = CardPresent.Terminals.EntryMode.Chip;
                     break;
                 case "4":
                     result = CardPresent.Terminals.EntryMode.Swipe;

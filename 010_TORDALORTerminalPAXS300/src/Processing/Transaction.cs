@@ -11,7 +11,7 @@ using TORDALOR.CardPresent.Terminals.Logging;
 namespace TORDALOR.Terminal.PAX.S300.Processing
 {
     /// <summary>
-    /// Runs one sale, return, forced authorisation or balance request against the terminal and maps
+    /// Runs one sale, return, forced authorisation or authorization request against the terminal and maps
     /// the reply to a SemiIntegratedResponse.
     /// </summary>
     public class Transaction
@@ -85,7 +85,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
         }
         
         /// <summary>
-        /// Amounts go to the terminal in pennies. Tax is omitted for balance requests and when it
+        /// Amounts go to the terminal in pennies. Tax is omitted for authorization requests and when it
         /// is zero or negative.
         /// </summary>
         private PaymentRequest CreateRequest(ITransactionRequest request,   FullTransactionCode type, TerminalSettings settings)
@@ -98,7 +98,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             PaymentRequest.ECRRefNum = settings.ECRRefNum;
             PaymentRequest.InvNum = request.OrderNumber;
 
-            if (type != FullTransactionCode.Balance && request.TaxAmount > 0)
+            if (type != FullTransactionCode.Authorization && request.TaxAmount > 0)
             {
                 PaymentRequest.TaxAmt = request.TaxAmount.ToPennies();
             }
@@ -113,13 +113,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 extdata.Append("<SignatureCapture>1</SignatureCapture>");
             }
 
-            // Balance and return never carry a tip. For the other types a non-zero tip is sent as
+            // Authorization and return never carry a tip. For the other types a non-zero tip is sent as
             // an amount; otherwise, if TipRequired is set, the terminal is asked to prompt for
             // one.
             switch (type)
             {
-                case FullTransactionCode.Balance:
-                case FullTransactionCode.Return:
+                case FullTransactionCode.Authorization:
+                case FullTransactionCode.Refund:
                     break;
                 default:
                     if (request.TipAmount.HasValue && (request.TipAmount.Value != 0))
@@ -132,7 +132,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     }
                     break;
             }
-            if (type == FullTransactionCode.ForceAuth)
+            if (type == FullTransactionCode.Force)
             {
                 // Card number and expiry are inserted into the XML without escaping.
                 extdata.AppendFormat("<Account>{0}</Account>", request.Force.CardNumber);
@@ -144,7 +144,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
         }
         
         /// <summary>
-        /// Balance is sent as an AUTH transaction. Any other type not listed, including void,
+        /// Authorization is sent as an AUTH transaction. Any other type not listed, including void,
         /// throws.
         /// </summary>
         private string ConvertTransactionType(FullTransactionCode Type)
@@ -153,11 +153,11 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             {
                 case FullTransactionCode.Sale:
                     return "SALE";
-                case FullTransactionCode.Return:
+                case FullTransactionCode.Refund:
                     return "RETURN";
-                case FullTransactionCode.ForceAuth:
+                case FullTransactionCode.Force:
                     return "FORCEAUTH";
-                case FullTransactionCode.Balance:
+                case FullTransactionCode.Authorization:
                     return "AUTH";
                 default:
                     throw new Exception($"Invalid transaction type : { Type.ToString()}");
