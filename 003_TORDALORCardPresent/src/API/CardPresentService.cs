@@ -204,7 +204,8 @@ namespace TORDALOR.CardPresent.API
             catch (ResolutionFailedException exception)
             {
                 // We want to expose the underlying exception, not the unity framework one
-                throw exception.InnerException;
+                // Unity 5 invokes the constructor by reflection, which wraps what it throws once more.
+                throw exception.InnerException is System.Reflection.TargetInvocationException ? exception.InnerException.InnerException : exception.InnerException;
             }
 
             // The flag is set only after everything above succeeds, so a failed Initialize can be
