@@ -31,5 +31,26 @@ namespace TORDALOR.Tests
             var text = File.ReadAllText(Directory.GetFiles(log).Single());
             Assert.Contains("Assembly POSLink.dll is not signed with a trusted certificate", text);
         }
+    
+        [Fact]
+        public void FactoryRefusesAnUnsignedCopyOfTheModule()
+        {
+            var modules = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var copy = Path.Combine(modules, "TORDALOR.Terminal.PAX.S300.dll");
+            File.Copy(Path.Combine(Here, "Terminals", "TORDALOR.Terminal.PAX.S300.dll"), copy);
+            using (var file = new FileStream(copy, FileMode.Open))
+            {
+                // Clear the PE security directory, which holds the Authenticode signature.
+                var reader = new BinaryReader(file);
+                file.Position = 0x3C;
+                file.Position = reader.ReadInt32() + 24;
+                file.Position += reader.ReadUInt16() == 0x10B ? 96 + 4 * 8 - 2 : 112 + 4 * 8 - 2;
+                file.Write(new byte[8], 0, 8);
+            }
+
+            Assert.Null(Factory(modules, modules).GetTerminal("TORDALOR.PAX.S300"));
+            var text = File.ReadAllText(Directory.GetFiles(modules, "*.log").Single());
+            Assert.Contains("Assembly TORDALOR.Terminal.PAX.S300.dll is not signed with a trusted certificate", text);
+        }
     }
 }
