@@ -7,6 +7,7 @@ using System.Threading;
 using System.Reflection;
 using TORDALOR.CardPresent.API;
 using System.Windows.Forms;
+using System.Configuration;
 
 namespace SageEMVClientUS
 {
@@ -43,23 +44,6 @@ namespace SageEMVClientUS
         private void connectTerminal()
         {
             String executablePath = Directory.GetCurrentDirectory();
-
-            String port = getElement("Port", commandXml);
-
-            if(port != null && port != String.Empty)
-            {
-                try
-                {
-                    // A non-numeric Port falls back to 7000 after the message box. That port is
-                    // also where the reply is sent.
-                    hostPort = Int32.Parse(port);
-                }        
-                catch(Exception ee)
-                {
-                    hostPort = 7000;
-                    MessageBox.Show(ee.ToString(), "Exception");
-                }
-            }
 
             String timeOutIn = getElement("Timeout", commandXml);
             if (timeOutIn != null && timeOutIn != String.Empty)
@@ -99,8 +83,8 @@ namespace SageEMVClientUS
             ApiDictionary cardPresentConfig = new ApiDictionary();
             cardPresentConfig.Add("Terminal.Module.Directory", executablePath + "/Terminals");
             cardPresentConfig.Add("Terminal.Module.Name", "TORDALOR.PAX.S300");
-            cardPresentConfig.Add("Gateway.Url", "https://gateway.sagepayments.net/web_services/paymentgateway");
-            cardPresentConfig.Add("Authentication.Url", "https://www.sageexchange.com/webservices/oauth");
+            cardPresentConfig.Add("Gateway.Url", ConfigurationManager.AppSettings["Gateway.Url"]);
+            cardPresentConfig.Add("Authentication.Url", ConfigurationManager.AppSettings["Authentication.Url"]);
             cardPresentConfig.Add("Log.Directory", executablePath);
             cardPresentConfig.Add("Log.Level", "Info");
             cardPresentConfig.Add("Software.Id", ecrSerial);
@@ -221,6 +205,24 @@ namespace SageEMVClientUS
         private void processCommand(String commandString)
         {
             commandXml = commandString;
+
+            String port = getElement("Port", commandXml);
+
+            if(port != null && port != String.Empty)
+            {
+                try
+                {
+                    // A non-numeric Port falls back to 7000 after the message box. That port is
+                    // also where the reply is sent.
+                    hostPort = Int32.Parse(port);
+                }        
+                catch(Exception ee)
+                {
+                    hostPort = 7000;
+                    MessageBox.Show(ee.ToString(), "Exception");
+                }
+            }
+
             String action = getElement("Action", commandXml);
 
             // The action checks are independent ifs, not else-ifs. An unknown or empty Action does
@@ -496,7 +498,7 @@ namespace SageEMVClientUS
                 String acctNo = response.Get("Transaction.CardLast4");
                 String cardExpiration = response.Get("Transaction.CardExpirationDate");
                 String cardType = response.Get("Transaction.CardType");
-                String isDebit = response.Get("Transaction.Transaction.IsDebit");
+                String isDebit = response.Get("Transaction.IsDebit");
                 String entryMode = response.Get("Transaction.EntryMode");
                 String tip = response.Get("Transaction.TipAmount");
                 String signatureData = response.Get("Transaction.Signature.ImageData");

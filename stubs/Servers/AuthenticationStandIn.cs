@@ -55,6 +55,7 @@ namespace StandIns
                     return Error("unsupported_grant_type", "Only password and refresh_token grants are served");
             }
 
+            Console.WriteLine($"AuthenticationStandIn: token issued to {user}");
             var accessToken = Guid.NewGuid().ToString("N");
             var refreshToken = Guid.NewGuid().ToString("N");
             accessTokens[accessToken] = user;
