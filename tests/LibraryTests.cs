@@ -216,7 +216,7 @@ namespace TORDALOR.Tests
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var caller = Caller.Connected();
             caller.Service.Reset();
-            Assert.Contains("reset", caller.Events.GetConsumingEnumerable().Take(10).TakeWhile(e => e != "reset").Concat(new[] { "reset" }));
+            while (Caller.Next(caller.Events) != "reset") { }
             Assert.Equal(1, caller.Service.TerminalStatus.StatusCode);
 
             caller.Service.RebootTerminal();
