@@ -75,10 +75,9 @@ namespace StandIns
             if (!isIssuedToken(token))
                 return Error(401, "InvalidToken", "The access token is missing or was not issued by the authentication service");
 
-            Match match;
             lock (sync)
             {
-                if ((match = Regex.Match(path, "/Bankcard/Transactions/External$")).Success && method == "POST")
+                if (Regex.IsMatch(path, "/Bankcard/Transactions/External$") && method == "POST")
                 {
                     var transaction = Read<ExternalTransaction>(body, out var error);
                     if (error != null) return error;
@@ -86,7 +85,7 @@ namespace StandIns
                     Records[reference] = new Record { Transaction = transaction };
                     return Json(new ExternalTransactionReference { Reference = reference });
                 }
-                if ((match = Regex.Match(path, "/Bankcard/Batches/External$")).Success)
+                if (Regex.IsMatch(path, "/Bankcard/Batches/External$"))
                 {
                     var batch = OpenBatch();
                     if (method == "GET")
@@ -98,7 +97,7 @@ namespace StandIns
                     return Json(new SettlementResult { BatchNumber = (nextBatch++).ToString(), Count = batch.Count, Volume = batch.Sum(r => Signed(r.Transaction)), Timestamp = DateTime.Now });
                 }
 
-                match = Regex.Match(path, "/Bankcard/Transactions(/External)?/([^/]+)(/TerminalReference)?$");
+                var match = Regex.Match(path, "/Bankcard/Transactions(/External)?/([^/]+)(/TerminalReference)?$");
                 if (!match.Success)
                     return Error(404, "NotFound", "No such route: " + path);
                 if (!Records.TryGetValue(match.Groups[2].Value, out var record))
