@@ -18,6 +18,7 @@ namespace TORDALOR.Tests
             Assert.NotEqual(secret, encrypted);
             Assert.Equal(secret, encrypted.Decrypt(algorithm, "password", 3));
             Assert.ThrowsAny<CryptographicException>(() => encrypted.Decrypt(algorithm, "other password", 3));
+            Assert.Equal("Café Zürich", "Café Zürich".Encrypt(algorithm, "password").Decrypt(algorithm, "password"));
         }
 
         [Fact]

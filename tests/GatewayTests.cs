@@ -66,9 +66,11 @@ namespace TORDALOR.Tests
         [Fact]
         public void ModelValidationRules()
         {
-            var valid = new ExternalTransaction { Amounts = new ExternalTransactionAmount { Total = 1 }, OrderNumber = "INV-1" };
+            var valid = new ExternalTransaction { TransactionCode = TransactionCode.Sale, TransactionType = TransactionType.Retail, Amounts = new ExternalTransactionAmount { Total = 1 }, OrderNumber = "INV-1" };
             Assert.Empty(Validate(valid));
             Assert.Contains(Validate(new ExternalTransaction()), r => r.MemberNames.Contains("Amounts"));
+            Assert.Contains(Validate(new ExternalTransaction { Amounts = valid.Amounts }), r => r.MemberNames.Contains("TransactionCode"));
+            Assert.Contains(Validate(new ExternalTransaction { Amounts = valid.Amounts }), r => r.MemberNames.Contains("TransactionType"));
             Assert.Contains(Validate(new ExternalTransaction { Amounts = valid.Amounts, TerminalReference = "<x>" }), r => r.MemberNames.Contains("TerminalReference"));
 
             var force = new BankcardProcessingRequest { TransactionCode = TransactionCode.Force, Retail = new RetailProcessingData() };
@@ -76,6 +78,21 @@ namespace TORDALOR.Tests
             Assert.Contains(Validate(new BankcardProcessingRequest { TransactionCode = TransactionCode.Void, Retail = new RetailProcessingData() }), r => r.MemberNames.Contains("TransactionCode"));
             Assert.Contains(Validate(new BankcardProcessingRequest { TransactionCode = TransactionCode.Sale }), r => r.MemberNames.Contains("ProcessingData"));
             Assert.Contains(Validate(new BankcardRefundRequest { TransactionCode = TransactionCode.Sale, Amount = 1 }), r => r.MemberNames.Contains("TransactionCode"));
+            Assert.Equal("p1", Newtonsoft.Json.JsonConvert.DeserializeObject<PagedCollectionResponse<int>>("{\"prev\":\"p1\"}").Previous);
+        }
+
+        [Fact]
+        public async Task CaptureUpdateIsSentAsCapture()
+        {
+            using (var server = new Loopback())
+            {
+                var gateway = new GatewayService(server.Url, "client-1", "client-key");
+
+                await gateway.ExternalTransactions.UpdateAsCapture("token-1", "REF-1", new ExternalTransactionUpdateRequest { Amounts = new ExternalTransactionAmount { Total = 5 } });
+
+                Assert.Equal("PATCH", server.LastMethod);
+                Assert.Equal(TransactionCode.Capture, Newtonsoft.Json.JsonConvert.DeserializeObject<ExternalTransactionUpdateRequest>(server.LastBody).TransactionCode);
+            }
         }
     }
 }

@@ -211,6 +211,24 @@ namespace TORDALOR.Tests
         }
 
         [Fact]
+        public void AnExpiredTokenIsRefreshedOrAskedForAgainAndNeverUsed()
+        {
+            using (var server = new Loopback())
+            {
+                server.Reply = "{\"access_token\":\"T1\",\"refresh_token\":\"R1\",\"expires_in\":0,\"scope\":\"cardpresent\"}";
+                var caller = new Caller();
+                caller.Service.Initialize(Caller.Credentials("EXPIRING"), caller.Settings(server.Url), Caller.TerminalSettings());
+
+                server.Answer = body => body.StartsWith("grant_type=refresh_token") ? Tuple.Create(400, "{\"error\":\"invalid_grant\"}") : null;
+                caller.Service.SetMerchantCredentials("EXPIRING", "secret");
+                Assert.StartsWith("grant_type=password", server.LastBody);
+
+                server.Answer = body => Tuple.Create(400, "{\"error\":\"invalid_grant\"}");
+                Assert.Contains("Unable to authenticate", Assert.Throws<Exception>(() => caller.Service.SetMerchantCredentials("EXPIRING", "secret")).Message);
+            }
+        }
+
+        [Fact]
         public void ResetRaisesOnResetAndRebootAndUpdateLeaveTheTerminalReady()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());

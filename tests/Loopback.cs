@@ -8,7 +8,7 @@ namespace TORDALOR.Tests
 {
     /// <summary>
     /// A one-route HTTP server on 127.0.0.1 that records the last request and answers with the
-    /// status, body and headers a test gives it.
+    /// status, body and headers a test gives it, or with what Answer gives for the request body.
     /// </summary>
     public sealed class Loopback : IDisposable
     {
@@ -19,6 +19,7 @@ namespace TORDALOR.Tests
         public int Status = 200;
         public string Reply = "{}";
         public string SessionId;
+        public Func<string, Tuple<int, string>> Answer = body => null;
 
         public Loopback()
         {
@@ -45,11 +46,12 @@ namespace TORDALOR.Tests
                 try { c = await listener.GetContextAsync(); } catch { return; }
                 using (var r = new StreamReader(c.Request.InputStream)) LastBody = r.ReadToEnd();
                 LastMethod = c.Request.HttpMethod;
-                LastUrl = c.Request.Url.ToString();
+                LastUrl = Url.TrimEnd('/') + c.Request.RawUrl;
                 LastHeaders = (WebHeaderCollection)c.Request.Headers;
-                c.Response.StatusCode = Status;
+                var answer = Answer(LastBody) ?? Tuple.Create(Status, Reply);
+                c.Response.StatusCode = answer.Item1;
                 if (SessionId != null) c.Response.AddHeader("TORDALOR-SESSION-ID", SessionId);
-                var bytes = System.Text.Encoding.UTF8.GetBytes(Reply);
+                var bytes = System.Text.Encoding.UTF8.GetBytes(answer.Item2);
                 c.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 c.Response.Close();
             }

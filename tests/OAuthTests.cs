@@ -49,5 +49,23 @@ namespace TORDALOR.Tests
                 Assert.Equal("S-9", ex.SessionId);
             }
         }
+
+        [Fact]
+        public async Task TokenAndUserNameStayInTheirPlaceAndAFailedDeleteThrows()
+        {
+            using (var server = new Loopback())
+            {
+                var service = new OAuthService(server.Url, "client-1", "private-key");
+
+                await service.GetAccessTokenDetails<object>("a/b?c");
+                Assert.Equal(server.Url + "Tokens/a%2Fb%3Fc", server.LastUrl);
+                await service.DisableTokensAsync("x&y#z");
+                Assert.Equal(server.Url + "Tokens?username=x%26y%23z", server.LastUrl);
+
+                server.Status = 404;
+                server.Reply = "{\"error\":\"invalid_request\"}";
+                Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<OAuthException>(() => service.DisableTokensAsync("u"))).StatusCode);
+            }
+        }
     }
 }

@@ -47,6 +47,8 @@ namespace TORDALOR.Tests
                 file.Position += reader.ReadUInt16() == 0x10B ? 96 + 4 * 8 - 2 : 112 + 4 * 8 - 2;
                 file.Write(new byte[8], 0, 8);
             }
+            // An unsigned file that is no .Net assembly, such as a native dependency, is skipped unloaded.
+            File.WriteAllBytes(Path.Combine(modules, "native.dll"), new byte[64]);
 
             Assert.Null(Factory(modules, modules).GetTerminal("TORDALOR.PAX.S300"));
             var text = File.ReadAllText(Directory.GetFiles(modules, "*.log").Single());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -63,13 +64,26 @@ namespace TORDALOR.Tests
             Assert.Equal(TerminalStatusCode.Offline, terminal.Status.StatusCode);
         }
 
+        /// <summary>
+        /// Runs a test under a culture whose decimal separator is a comma and group separator a dot.
+        /// </summary>
+        static void InGermanCulture(Action test)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { test(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         [Fact]
         public void ConnectSendsTheCashBackOptionsAndWorkWaitsForReady()
         {
             Assert.Equal("Terminal is not in Ready status", Assert.Throws<Exception>(() => Process(FullTransactionCode.Sale, 1)).Message);
-            Connect("CashBackAmountOptions", "10.00,20.00");
+            InGermanCulture(() => Connect("CashBackAmountOptions", "10.00,20.50"));
             Assert.Equal("Busy Ready", string.Join(" ", statuses));
             Assert.True(log.Has("Set cashback completed."));
+            var device = new[] { Caller.Here, Path.Combine(Caller.Here, "Terminals") }.Select(d => Path.Combine(d, "S300Device.txt")).Where(File.Exists).OrderBy(File.GetLastWriteTimeUtc).Last();
+            Assert.EndsWith("|1000,2050", File.ReadLines(device).First());
 
             Process(FullTransactionCode.Sale, 1);
             Assert.Equal("Processing Ready", string.Join(" ", statuses.Skip(2)));
@@ -79,6 +93,10 @@ namespace TORDALOR.Tests
         public void RequestsCarryPenniesTaxAndTipByTransactionType()
         {
             Connect("TipRequired", "1");
+            InGermanCulture(() => Process(FullTransactionCode.Sale, 12.345m, tip: 1.5m));
+            Assert.True(log.Has("Amount : 1234 \r\n") && log.Has("TipAmt : 150 \r\n"));
+
+            log.Lines.Clear();
             var sale = Process(FullTransactionCode.Sale, 12.34m, tax: 1.25m, tip: 2.00m);
             Assert.True(log.Has("TaxAmt : 125 \r\n") && log.Has("TipAmt : 200 \r\n") && log.Has("Amount : 1234 \r\n"));
             Assert.Equal(2.00m, sale.TipAmount);

@@ -575,6 +575,7 @@ namespace SageEMVClientUS
             catch (SocketException ee)
             {
                 MessageBox.Show(ee.ToString(), "Exception");
+                sender.Close();
                 sender = null;
             }
             return sender;
@@ -590,8 +591,8 @@ namespace SageEMVClientUS
 
             try
             {
-                // msglen counts UTF-16 chars while buff holds UTF-8 bytes. The loop sends msglen
-                // bytes, so the two lengths agree only for replies that encode one byte per char.
+                // msglen first counts UTF-16 chars and then the UTF-8 bytes of buff, which the
+                // loop sends.
                 int msglen = 0;
                 String sendString = (reply + "\r\n");
                 if (sendString != null && sendString.Length > 0)
@@ -606,6 +607,7 @@ namespace SageEMVClientUS
 
                 //blocking
                 byte[] buff = System.Text.Encoding.UTF8.GetBytes(sendString);
+                msglen = buff.Length;
                 int sendTime = Environment.TickCount;
                 int sendTimeout = 1000;
                 int bytesSent = 0;

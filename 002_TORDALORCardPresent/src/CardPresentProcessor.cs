@@ -219,8 +219,9 @@ namespace TORDALOR.CardPresent
         public void SetMerchantCredentials(string merchantId, string merchantKey)
         {
             // Wait wraps any failure in an AggregateException, unlike the constructor, which
-            // unwraps it.
-            this.SetMerchantCredentialsAsync(merchantId, merchantKey).Wait();
+            // unwraps it. Task.Run keeps the awaited continuations off the caller's
+            // synchronization context, so Wait cannot deadlock on it.
+            Task.Run(() => this.SetMerchantCredentialsAsync(merchantId, merchantKey)).Wait();
         }
 
         /// <summary>

@@ -52,10 +52,11 @@ namespace TORDALOR.Gateway.Client
         }
 
         /// <summary>
-        /// The caller sets TransactionCode in the request; this method does not force Capture.
+        /// The request is sent with TransactionCode set to Capture, whatever the caller set.
         /// </summary>
         public async Task UpdateAsCapture(string accessToken, string reference, ExternalTransactionUpdateRequest request)
         {
+            request.TransactionCode = TransactionCode.Capture;
             await HttpUtility.PatchAsync(url + "/" + reference, request, null, clientId, clientKey, accessToken);
         }
 

@@ -6,6 +6,7 @@ namespace TORDALOR.Gateway.Client
     /// <summary>
     /// One page of a collection, with links to the next and previous pages.
     /// </summary>
+    [DataContract]
     public class PagedCollectionResponse<T>
     {
         [DataMember(Name = "totalItemCount")]

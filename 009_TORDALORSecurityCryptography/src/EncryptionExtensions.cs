@@ -25,7 +25,7 @@ namespace TORDALOR.Security.Cryptography
             {
                 using (CryptoStream crypto = new CryptoStream(OutStream, transform, CryptoStreamMode.Write))
                 {
-                    Byte[] buff = Encoding.ASCII.GetBytes(data);
+                    Byte[] buff = Encoding.UTF8.GetBytes(data);
                     crypto.Write(buff, 0, buff.Length);
                     crypto.FlushFinalBlock();
                     encrypted = OutStream.ToArray();
@@ -64,7 +64,7 @@ namespace TORDALOR.Security.Cryptography
                 inputStream.Close();
             }
 
-            return Encoding.ASCII.GetString(decrypted, 0, length);
+            return Encoding.UTF8.GetString(decrypted, 0, length);
         }
 
         private static Tuple<SymmetricAlgorithm, Byte[], Byte[]> GetEncryptionData(this PasswordDeriveBytes pdb, AlgorithmType algorithm)

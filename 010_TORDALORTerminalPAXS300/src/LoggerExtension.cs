@@ -89,8 +89,7 @@ namespace TORDALOR.Terminal.PAX.S300
         }
 
         /// <summary>
-        /// This overload builds the message but never passes it to LogInfo, so nothing reaches the
-        /// log unless an exception occurs.
+        /// Only the signature length is logged, never the image itself.
         /// </summary>
         public static void LogValuesToAPI(this ILogService Logger, SemiIntegratedResponse Response)
         {
@@ -124,6 +123,7 @@ namespace TORDALOR.Terminal.PAX.S300
                 log.AppendFormat(lineFormat, "Status", Response.Status);
                 log.AppendFormat(lineFormat, "Timestamp", Response.Timestamp);
                 log.AppendFormat(lineFormat, "TipAmount", Response.TipAmount);
+                Logger.LogInfo(log.ToString());
             }
             catch (Exception ex)
             {

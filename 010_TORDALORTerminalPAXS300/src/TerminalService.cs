@@ -90,7 +90,7 @@ namespace TORDALOR.Terminal.PAX.S300
                 {
                     LogTask("Reset", t.Exception);
                     TransInProgress = false;
-                    UpdateStatus(TerminalStatusCode.Ready);
+                    UpdateStatus(t.IsFaulted ? TerminalStatusCode.Offline : TerminalStatusCode.Ready);
                     // ResetCallback is invoked without a null check, so ConnectAsync must have run
                     // first.
                     ResetCallback.Invoke();

@@ -12,14 +12,12 @@ namespace TORDALOR.CardPresent.Logging
         private LogLevel maxVerbosity;
         private int expiration;
         /// <summary>
-        /// Static and reassigned by each constructor, so every instance locks the object set by the
-        /// last LogService created.
+        /// Static and set once, so every instance locks the same object.
         /// </summary>
-        public static object locker;
+        public static readonly object locker = new object();
 
         public LogService(string path, LogLevel logLevel, int expiration)
         {
-            locker = new object();
             logPath = path;
             maxVerbosity = logLevel;
             this.expiration = expiration;

@@ -44,11 +44,12 @@ namespace TORDALOR.CardPresent.Services {
             else {
                 if (cacheEntry.IsExpired) {
                     logger.LogDebug("Access token is expired");
-                    // The expired entry is removed before refreshing, so a failed refresh leaves
-                    // no entry and the next call falls back to a full credential request.
+                    // The expired entry is removed before refreshing and never returned; a failed
+                    // refresh falls back to a full credential request.
                     cachedTokenCollection.Remove(cacheEntry);
 
-                    response = await GetTokenUsingRefresh(credentials, cacheEntry.RefreshToken);
+                    response = await GetTokenUsingRefresh(credentials, cacheEntry.RefreshToken) ?? await GetTokenUsingCredentials(credentials);
+                    cacheEntry = null;
                 }
                 else {
                     logger.LogInfo("Access token found in the cache");

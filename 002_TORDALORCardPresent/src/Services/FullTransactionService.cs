@@ -62,13 +62,12 @@ namespace TORDALOR.CardPresent.Services
         /// <returns>The result of the Return, or a response indicating an error</returns>
         async Task<TransactionResponse> ITransactionService.ProcessRefundAsync(TransactionRequest request)
         {
-            // A refund with a reference goes straight to the gateway with no card present, and no
-            // response object is returned in that case.
+            // A refund with a reference goes straight to the gateway with no card present, and the
+            // response carries the gateway's result.
             if (!string.IsNullOrEmpty(request.Reference))
             {
-                await gatewayService.ProcessRefundAsync(request.Reference, request.Amount, request.TransactionId);
-                // Callers get null here, not a TransactionResponse, for a referenced refund.
-                return null;
+                BankcardResult gatewayResult = await gatewayService.ProcessRefundAsync(request.Reference, request.Amount, request.TransactionId);
+                return new TransactionResponse { Status = gatewayResult.Status.ToCardPresentStatus(), Code = gatewayResult.Code, Message = gatewayResult.Message, Reference = gatewayResult.Reference, TransactionId = gatewayResult.TransactionId, Amount = gatewayResult.ApprovedAmount };
             }
 
             return await ProcessTerminalTransactionAsync(request, TransactionCode.RETURN);

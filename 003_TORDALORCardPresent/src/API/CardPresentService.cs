@@ -176,10 +176,9 @@ namespace TORDALOR.CardPresent.API
             if (isInitialized)
                 throw new Exception("The CardPresent API has already been initialized.");
 
-            // Null dictionaries are replaced only for the merge. The originals are still used
-            // below, so a null settings or credentials argument fails when Deserialize is called
-            // on it.
-            MergeWithRegistry(settingsDictionary ?? new ApiDictionary(), terminalSettingsDictionary ?? new ApiDictionary());
+            // Null settings dictionaries are replaced by empty ones that the merge fills and that
+            // are used below; a null credentials argument fails when Deserialize is called on it.
+            MergeWithRegistry(settingsDictionary = settingsDictionary ?? new ApiDictionary(), terminalSettingsDictionary = terminalSettingsDictionary ?? new ApiDictionary());
 
             // The merge has to run first, because ini values only fill keys the caller left
             // undefined, and required keys such as Log.Directory can come from the ini alone.
@@ -205,7 +204,7 @@ namespace TORDALOR.CardPresent.API
             {
                 // We want to expose the underlying exception, not the unity framework one
                 // Unity 5 invokes the constructor by reflection, which wraps what it throws once more.
-                throw exception.InnerException is System.Reflection.TargetInvocationException ? exception.InnerException.InnerException : exception.InnerException;
+                throw (exception.InnerException is System.Reflection.TargetInvocationException ? exception.InnerException.InnerException : exception.InnerException) ?? exception;
             }
 
             // The flag is set only after everything above succeeds, so a failed Initialize can be
@@ -280,15 +279,14 @@ namespace TORDALOR.CardPresent.API
             // If the file exists
             if (File.Exists(filePath))
             {
-                // Lines are split on "\r\n" only, so a file with bare "\n" endings is read as a
-                // single line.
+                // Lines are split on "\r\n" or a bare "\n".
                 var content = File.ReadAllText(filePath);
 
                 // If the content is not empty
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     // Break up into lines
-                    var lines = content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    var lines = content.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     // For each line
                     foreach (var line in lines)
@@ -300,15 +298,15 @@ namespace TORDALOR.CardPresent.API
                         if (parts.Length == 2)
                         {
                             // Add key and value
-                            results.Add(parts[0], parts[1]);
+                            results[parts[0]] = parts[1];
                         }
                     }
                 }
             }
 
             // A line is kept only if it holds exactly one '='. For example, "API.Log.Level=Debug"
-            // is kept, while "a=b=c" and "[section]" are skipped. The key keeps its spaces, and a
-            // duplicate key makes Add throw.
+            // is kept, while "a=b=c" and "[section]" are skipped. The key keeps its spaces, and of a
+            // duplicate key the last value is kept.
             return results;
         }
 

@@ -14,13 +14,11 @@ namespace TORDALOR.CardPresent.Logging
         private string logPath;
         private LogLevel maxVerbosity;
         private int expiration;
-        public static object locker;
+        // The lock object is static and set once, so every instance holds the same lock.
+        public static readonly object locker = new object();
 
         public LogService(string path, LogLevel logLevel, int expiration)
         {
-            // The lock object is static but reassigned by every constructor, so two instances
-            // created at different times can hold different locks.
-            locker = new object();
             logPath = path;
             maxVerbosity = logLevel;
             this.expiration = expiration;

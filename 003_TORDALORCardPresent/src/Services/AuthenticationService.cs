@@ -76,8 +76,10 @@ namespace TORDALOR.CardPresent.Services
             else if (cachedToken.IsExpired)
             {
                 this.logger.LogDebug("Access token is expired");
+                // The expired token is never returned; a failed refresh falls back to the credentials.
                 cachedTokenCollection.Remove(cachedToken);
-                accessToken = await this.GetTokenUsingRefresh(credentials, cachedToken.RefreshToken);
+                accessToken = await this.GetTokenUsingRefresh(credentials, cachedToken.RefreshToken) ?? await this.GetTokenUsingCredentials(credentials);
+                cachedToken = null;
             }
             else
             {

@@ -110,7 +110,7 @@ namespace TORDALOR.CardPresent.Services
             {
                 // perform a standalone refund via the gateway
                 BankcardResult gatewayResult = await gatewayService.ProcessRefundAsync(request.Reference, request.Amount, request.TransactionId);
-                return null;
+                return new TransactionResponse { Status = gatewayResult.Status.ToCardPresentStatus(), Code = gatewayResult.Code, Message = gatewayResult.Message, Reference = gatewayResult.Reference, TransactionId = gatewayResult.TransactionId, Amount = gatewayResult.ApprovedAmount };
             }
 
             // process via the terminal first            

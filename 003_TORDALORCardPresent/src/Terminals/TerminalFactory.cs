@@ -214,13 +214,15 @@ namespace TORDALOR.CardPresent.Terminals
             // only scan .Net modules
             foreach (var file in Directory.GetFiles(this.moduleDirectory, "*.dll"))
             {
-                // load this dll into the current AppDomain so that
-                // references can be Reflected on and assemblies can be resolved
-                // to support the x86/x64 versions executing on its own
-                Assembly moduleAssembly = Assembly.LoadFrom(file);
-
                 if (this.signatureValidator.Validate(file))
                 {
+                    // load this dll into the current AppDomain so that
+                    // references can be Reflected on and assemblies can be resolved
+                    // to support the x86/x64 versions executing on its own
+                    Assembly moduleAssembly;
+                    try { moduleAssembly = Assembly.LoadFrom(file); }
+                    catch (BadImageFormatException) { continue; }
+
                     var terminalTypes = from i in moduleAssembly.GetTypes()
                                         where i.GetCustomAttribute<TerminalAttribute>() != null
                                         select i;

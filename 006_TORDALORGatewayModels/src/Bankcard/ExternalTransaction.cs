@@ -26,7 +26,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
         [SimpleText]
         public string AvsResult { get; set; }
 
-        [Required]
+        [Required, EnumDataType(typeof(TransactionCode))]
         public TransactionCode TransactionCode { get; set; }
 
         [Required]
@@ -44,7 +44,7 @@ namespace TORDALOR.Gateway.Models.Bankcard
         [SimpleText]
         public string FrontEndToken { get; set; }
 
-        [Required]
+        [Required, EnumDataType(typeof(TransactionType))]
         public TransactionType TransactionType { get; set; }
 
         /// <summary>

@@ -99,8 +99,10 @@ namespace TORDALOR.OAuth.Client
                     if (content != null)
                         request.Content = new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded");
 
-                    // The response is not read, so a failed delete raises no OAuthException.
-                    await client.SendAsync(request);
+                    // The response is read only for its status, so a failed delete raises an OAuthException.
+                    var response = await client.SendAsync(request);
+                    if (!response.IsSuccessStatusCode)
+                        await response.DeserializeAsync<object>();
                 }
             }
         }

@@ -47,9 +47,8 @@ namespace TORDALOR.OAuth.Client
         /// <param name="accessToken">The access token to get the details for.</param>
         public async Task<AccessTokenInfo<T>> GetAccessTokenDetails<T>(string accessToken)
         {
-            // The token is joined into the path unescaped, so characters such as '/' or '?' in it
-            // change the URL.
-            var url = string.Join("/", tokenUrl, accessToken);
+            // The token is escaped, so characters such as '/' or '?' in it stay in its path segment.
+            var url = string.Join("/", tokenUrl, Uri.EscapeDataString(accessToken));
             return await HttpHelper.GetAsync<AccessTokenInfo<T>>(url, this.privateKey, new { X_TORDALOR_CLIENT_ID = clientId });
         }
 
@@ -59,9 +58,8 @@ namespace TORDALOR.OAuth.Client
         /// <param name="username">The username to disable tokens for.</param>
         public async Task DisableTokensAsync(string username)
         {
-            // The username is appended without escaping, so '&' or '#' in it alter the query
-            // string.
-            var url = tokenUrl + "?username=" + username;
+            // The username is escaped, so '&' or '#' in it stay in its query value.
+            var url = tokenUrl + "?username=" + Uri.EscapeDataString(username);
             await HttpHelper.DeleteAsync(url, null, this.privateKey, new { X_TORDALOR_CLIENT_ID = clientId });
         }
 

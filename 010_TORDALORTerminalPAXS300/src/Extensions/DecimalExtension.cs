@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace TORDALOR.Terminal.PAX.S300.Extensions
@@ -11,7 +12,7 @@ namespace TORDALOR.Terminal.PAX.S300.Extensions
         /// </summary>
         public static String ToPennies(this Decimal amount)
         {
-            var a = (amount * 100).ToString();
+            var a = (amount * 100).ToString(CultureInfo.InvariantCulture);
 
             if (a.Contains('.'))
             {

@@ -2,6 +2,7 @@ using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Terminals.Logging;
 using TORDALOR.Terminal.PAX.S300.Extensions;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -220,10 +221,9 @@ namespace TORDALOR.Terminal.PAX.S300.Models
             {
                 for (int i = 0; i < arr.Length; i++)
                 {
-                    // Convert.ToDecimal uses the current culture, so the decimal separator it
-                    // accepts depends on the machine; an empty entry, as in "10.00,,20.00", fails
-                    // here and throws.
-                    arr[i] = Convert.ToDecimal(arr[i]).ToPennies();
+                    // The amounts are read with the invariant culture, whatever the machine's; an
+                    // empty entry, as in "10.00,,20.00", fails here and throws.
+                    arr[i] = Convert.ToDecimal(arr[i], CultureInfo.InvariantCulture).ToPennies();
                 }
             }
             catch (Exception ex)

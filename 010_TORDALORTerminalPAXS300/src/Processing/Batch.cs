@@ -81,13 +81,14 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             log.AppendFormat("ResultCode : {0} \r\n", batchresponse.ResultCode);
             log.AppendFormat("ResultTxt : {0} \r\n", batchresponse.ResultTxt);
             log.AppendFormat("Timestamp : {0} \r\n", batchresponse.Timestamp);
-            // These lines hold format placeholders that are filled by the single string.Format
-            // call below; a literal brace in any of the values added above would make that call
-            // throw.
-            log.Append("Cash count : {0} Cash Amount : {1} \r\n Check count : {2} Check Amount : {3} \r\n Credit count : {4} Credit Amount : {5} \r\n");
-            log.Append("Debit count : {6} Debit Amount : {7} \r\n EBT count : {8} EBT Amount : {9} \r\n Gift count : {10} Gift Amount : {11} \r\n Loyalty count : {12} Loyalty Amount : {13} \r\n");
+            // These lines hold format placeholders that are filled by the string.Format call
+            // below, apart from the values added above, so a brace in those is kept as it is; the
+            // message is handed to the log as an argument for the same reason.
+            var totals = new StringBuilder();
+            totals.Append("Cash count : {0} Cash Amount : {1} \r\n Check count : {2} Check Amount : {3} \r\n Credit count : {4} Credit Amount : {5} \r\n");
+            totals.Append("Debit count : {6} Debit Amount : {7} \r\n EBT count : {8} EBT Amount : {9} \r\n Gift count : {10} Gift Amount : {11} \r\n Loyalty count : {12} Loyalty Amount : {13} \r\n");
 
-            var message = string.Format(log.ToString(),
+            var message = log + string.Format(totals.ToString(),
                                            batchresponse.CashCount,
                                            batchresponse.CashAmount,
                                            batchresponse.CHECKCount,
@@ -105,7 +106,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                                           batchresponse.LoyaltyAmount
                                            );
 
-            LogService.LogInfo(message);
+            LogService.LogInfo("{0}", message);
         }
 
         /// <summary>

@@ -132,8 +132,8 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
         }
         
         /// <summary>
-        /// Status is never set in this overload, so it stays at the enum default whatever the
-        /// result code is.
+        /// Status is Approved for the success code and stays at the enum default, Failed, for any
+        /// other.
         /// </summary>
         public ValidationResult GetTransactionStatus(ProcessTransResult ProcessTransresult, ManageResponse manageResponse)
         {
@@ -153,6 +153,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     {
                         ValidationResult.Message = manageResponse.ResultTxt;
                         ValidationResult.Code = manageResponse.ResultCode;
+                        ValidationResult.Status = TransactionStatus.Approved;
                         break;
                     }
                 default:
