@@ -146,7 +146,9 @@ namespace TORDALOR.CardPresent.Terminals
                 // The check must come before LoadFrom, because an assembly cannot be unloaded once
                 // it is loaded into the domain.
                 if (!signatureValidator.Validate(fileName)) continue; // if not trusted, don't load assembly... continue to next DLL
-                var assembly = Assembly.LoadFrom(fileName);
+                Assembly assembly;
+                try { assembly = Assembly.LoadFrom(fileName); }
+                catch (BadImageFormatException) { continue; } // not a .Net assembly
                 var foundTerminals = assembly.GetTypes().Where(i => i.GetCustomAttribute<TerminalAttribute>() != null);
                 if (foundTerminals.Count() == 0)
                     logger.LogInfo("No Terminals found in {0}", Path.GetFileName(fileName));
