@@ -82,7 +82,9 @@ namespace TORDALOR.Tests
             InGermanCulture(() => Connect("CashBackAmountOptions", "10.00,20.50"));
             Assert.Equal("Busy Ready", string.Join(" ", statuses));
             Assert.True(log.Has("Set cashback completed."));
-            var device = new[] { Caller.Here, Path.Combine(Caller.Here, "Terminals") }.Select(d => Path.Combine(d, "S300Device.txt")).Where(File.Exists).OrderBy(File.GetLastWriteTimeUtc).Last();
+            // The device stand-in keeps its state beside the POSLink.dll that the module is bound to.
+            var posLink = typeof(LoggerExtension).GetMethod("LogPAXRequest").GetParameters()[1].ParameterType.Assembly;
+            var device = Path.Combine(Path.GetDirectoryName(posLink.Location), "S300Device.txt");
             Assert.EndsWith("|1000,2050", File.ReadLines(device).First());
 
             Process(FullTransactionCode.Sale, 1);
