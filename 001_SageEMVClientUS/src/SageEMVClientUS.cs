@@ -701,9 +701,7 @@ namespace SageEMVClientUS
             // never fire.
             if (endIndex > startIndex)
             {
-                // This assignment has no effect on the result; the substring starts at endParen.
-                startIndex = startIndex + name.Length + 2;
-                result = (xml.Substring(endParen, size));
+                result = xml.Substring(endParen, size);
             }
             return result;
         }
