@@ -21,7 +21,7 @@ namespace TORDALOR.Tests
 
         public ProgramTests()
         {
-            var output = Caller.Here.Replace(Path.Combine("tests", "bin"), Path.Combine("001_SageEMVClientUS", "bin"));
+            var output = Caller.Here.Replace(Path.Combine("tests", "bin"), Path.Combine("SageEMVClientUS", "bin"));
             foreach (var file in Directory.GetFiles(output, "*", SearchOption.AllDirectories))
             {
                 var target = Path.Combine(folder, file.Substring(output.Length + 1));
