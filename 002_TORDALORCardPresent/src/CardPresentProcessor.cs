@@ -163,8 +163,6 @@ namespace TORDALOR.CardPresent
             this.terminalSettings = terminalSettings;
             this.logger = logger;
             this.authenticationService = authenticationService;
-            // Repeats the assignment on line 154.
-            this.terminalFactory = terminalFactory;
 
             if (Environment.Is64BitProcess)
                 logger.LogDebug("Running as 64-bit");

@@ -89,7 +89,7 @@ namespace TORDALOR.CardPresent.Terminals
         private static bool IsTrusted(String fileName)
         {
             var lStatus = WinVerifyTrust(fileName);
-            return (lStatus == 0 ? true : false);
+            return lStatus == 0;
         }
         #endregion
     }

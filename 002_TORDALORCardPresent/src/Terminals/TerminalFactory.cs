@@ -8,9 +8,7 @@ using System.Reflection;
 
 namespace TORDALOR.CardPresent.Terminals
 {
-    using IntPtr = IntPtr;
-
-    #region Unman
+    #region Unmanaged structures
     
     /// <summary>
     /// Sequential Unicode layout mirrors the native WINTRUST_FILE_INFO. cbStruct carries the struct
