@@ -94,7 +94,6 @@ namespace TORDALOR.CardPresent
             this.terminalSettings = terminalSettings;
             this.logger = logger;
             this.authenticationService = authenticationService;
-            this.terminalFactory = terminalFactory;
 
             if (Environment.Is64BitProcess)
                 this.logger.LogDebug("Running as 64-bit");
@@ -245,7 +244,7 @@ namespace TORDALOR.CardPresent
             // Returns before the connection completes. The continuation's exception is not
             // observed by the caller, so a connect failure shows up only through the terminal's
             // status and events.
-            Terminal.ConnectAsync(this.RaiseOnStatusChangedEvent, this.RaiseResetEvent, terminalSettings, (ILogService)logger).ContinueWith((t) => 
+            Terminal.ConnectAsync(this.RaiseOnStatusChangedEvent, this.RaiseResetEvent, terminalSettings, logger).ContinueWith((t) => 
             {
                 if (t.Status == TaskStatus.Faulted) throw new Exception(t.Exception.Message);
 

@@ -364,7 +364,7 @@ namespace TORDALOR.CardPresent.API
         /// <value>
         /// The terminal status.
         /// </value>
-        public ITerminalStatus TerminalStatus => isInitialized ? new Terminals.TerminalStatus { StatusCode = (int)Processor.TerminalStatus.StatusCode, Message = Processor.TerminalStatus.Message } : new Terminals.TerminalStatus { StatusCode = 0 };
+        public ITerminalStatus TerminalStatus => isInitialized ? new Terminals.TerminalStatus { StatusCode = (int)Processor.TerminalStatus.StatusCode, Message = Processor.TerminalStatus.Message } : new Terminals.TerminalStatus { StatusCode = (int)TerminalStatusCode.Offline };
 
         /// <summary>
         /// Raises the reset event.

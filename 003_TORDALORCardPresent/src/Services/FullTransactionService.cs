@@ -150,15 +150,15 @@ namespace TORDALOR.CardPresent.Services
                     // TransactionData by name. Source properties with no same-named target are
                     // skipped. If a copy fails partway, the properties copied so far stay set and
                     // the failure is only logged, so processing continues with partial data.
-                    var sourceDataProperties = ((ITransactionData)transactionDataResponse).GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
+                    var sourceDataProperties = transactionDataResponse.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
                     for (int i = 0; i < sourceDataProperties.Length; i++)
                     {
                         string sPropertyName = sourceDataProperties[i].Name;
-                        PropertyInfo sourceProperty = ((ITransactionData)transactionDataResponse).GetType().GetProperty(sPropertyName);
+                        PropertyInfo sourceProperty = transactionDataResponse.GetType().GetProperty(sPropertyName);
                         PropertyInfo targetProperty = transactionData.GetType().GetProperty(sPropertyName);
                         if (targetProperty != null)
                         {
-                            targetProperty.SetValue(transactionData, sourceProperty.GetValue(((ITransactionData)transactionDataResponse), null), null);
+                            targetProperty.SetValue(transactionData, sourceProperty.GetValue(transactionDataResponse, null), null);
                         }
                     }
                 }

@@ -60,8 +60,8 @@ namespace TORDALOR.CardPresent.Terminals
                 AllocMethod.HGlobal))
             {
                 WINTRUST_DATA wvtData = new WINTRUST_DATA(fileInfo);
-                IntPtr pGuid = (IntPtr)guidPtr;
-                IntPtr pWVTData = (IntPtr)wvtDataPtr;
+                IntPtr pGuid = guidPtr;
+                IntPtr pWVTData = wvtDataPtr;
                 Marshal.StructureToPtr(wintrust_action_generic_verify_v2, pGuid, true);
                 Marshal.StructureToPtr(wvtData, pWVTData, true);
 
