@@ -28,8 +28,7 @@ namespace TORDALOR.Gateway.Client
             GatewayCredentials gatewayCredentials = null,
             TimeSpan? timeout = null)
         {
-            var response = await Send<T>(url, HttpMethod.Get, null, null, clientId, clientKey, accessToken, gatewayCredentials, timeout);
-            return response;
+            return await Send<T>(url, HttpMethod.Get, null, null, clientId, clientKey, accessToken, gatewayCredentials, timeout);
         }
 
         #endregion
@@ -51,8 +50,7 @@ namespace TORDALOR.Gateway.Client
             TimeSpan? timeout = null)
         {
             var message = model.Serialize();
-            var value = await Send<TResult>(url, HttpMethod.Post, message, systemInfo, clientId, clientKey, accessToken, gatewayCredentials, timeout);
-            return value;
+            return await Send<TResult>(url, HttpMethod.Post, message, systemInfo, clientId, clientKey, accessToken, gatewayCredentials, timeout);
         }
 
         internal static async Task PostAsync<TRequest>(
