@@ -21,17 +21,17 @@ namespace TORDALOR.Security.Cryptography
 
             ICryptoTransform transform = crypt.CreateEncryptor(key, initVec);
 
-            using (MemoryStream OutStream = new MemoryStream())
+            using (MemoryStream outStream = new MemoryStream())
             {
-                using (CryptoStream crypto = new CryptoStream(OutStream, transform, CryptoStreamMode.Write))
+                using (CryptoStream crypto = new CryptoStream(outStream, transform, CryptoStreamMode.Write))
                 {
                     Byte[] buff = Encoding.UTF8.GetBytes(data);
                     crypto.Write(buff, 0, buff.Length);
                     crypto.FlushFinalBlock();
-                    encrypted = OutStream.ToArray();
+                    encrypted = outStream.ToArray();
                     crypto.Close();
                 }
-                OutStream.Close();
+                outStream.Close();
             }
 
             return Convert.ToBase64String(encrypted);
