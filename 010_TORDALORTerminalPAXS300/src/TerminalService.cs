@@ -39,27 +39,27 @@ namespace TORDALOR.Terminal.PAX.S300
         /// Joins the messages of every flattened inner exception, including one nested level, into
         /// a single error line; a null exception means the task succeeded.
         /// </summary>
-        private void LogTask(string Method, AggregateException A)
+        private void LogTask(string method, AggregateException exception)
         {
-            if (A != null)
+            if (exception != null)
             {
-                var o = A.Flatten();
+                var flattened = exception.Flatten();
                 var msgs = string.Empty;
-                if (o.InnerExceptions != null)
+                if (flattened.InnerExceptions != null)
                 {
-                    foreach (Exception inner in o.InnerExceptions)
+                    foreach (Exception inner in flattened.InnerExceptions)
                     {
                         var msg = inner.InnerException == null ? inner.Message : inner.InnerException.Message + "," + inner.Message;
                         msgs = msgs + ',' + msg;
                     }
                 }
 
-                LogService.LogError(Method + " task failed : " + msgs);
+                LogService.LogError(method + " task failed : " + msgs);
 
             }
             else
             {
-                LogService.LogInfo(Method + " task complete");
+                LogService.LogInfo(method + " task complete");
             }
         }
 

@@ -12,14 +12,14 @@ namespace TORDALOR.Terminal.PAX.S300.Extensions
         /// </summary>
         public static String ToPennies(this Decimal amount)
         {
-            var a = (amount * 100).ToString(CultureInfo.InvariantCulture);
+            var pennies = (amount * 100).ToString(CultureInfo.InvariantCulture);
 
-            if (a.Contains('.'))
+            if (pennies.Contains('.'))
             {
-                a = a.Substring(0, a.IndexOf('.'));
+                pennies = pennies.Substring(0, pennies.IndexOf('.'));
             }            
 
-            return a;
+            return pennies;
         }
     }
 }

@@ -45,7 +45,7 @@ namespace TORDALOR.Terminal.PAX.S300.Models
         {
             LogService = logService;
 
-            #region SingatureRequired
+            #region SignatureRequired
 
             var signatureRequired = terminalSettings.Get("SignatureRequired");
 

@@ -15,9 +15,9 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
 
         private ILogService LogService;
 
-        public Batch(ILogService l)
+        public Batch(ILogService logService)
         {
-            LogService = l;
+            LogService = logService;
         }
         public TerminalBatchResponse Process(TerminalSettings settings)
         {
@@ -30,7 +30,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 poslink.CommSetting = new CommSetting()
                 {
                     BaudRate = settings.BaudRate,
-                    CommType = "UART",
+                    CommType = Constants.CommType,
                     SerialPort = settings.SerialPort,
                     TimeOut = settings.Timeout
                 };

@@ -25,7 +25,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 poslink.CommSetting = new CommSetting()
                 {
                     BaudRate = settings.BaudRate,
-                    CommType = "UART",
+                    CommType = Constants.CommType,
                     SerialPort = settings.SerialPort,
                     TimeOut = settings.Timeout
                 };

@@ -17,7 +17,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             {
                 var CommSettings = new CommSetting()
                 {
-                    CommType = "UART",
+                    CommType = Constants.CommType,
                     TimeOut = settings.Timeout,
                     SerialPort = settings.SerialPort,
                     BaudRate = settings.BaudRate

@@ -9,9 +9,9 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
     {
         private ILogService LogService;
 
-        public ResetTransaction(ILogService l)
+        public ResetTransaction(ILogService logService)
         {
-            LogService = l;
+            LogService = logService;
         }
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
         private void CallSDKReset(string SDKTransactionType, TerminalSettings settings)
         {
             var MessageToReturn = string.Empty;
-            var FailFormat0 = "{0} failed. Terminal process code : {1} , Terminal process message : {2}";
-            var FailFormat1 = "{0} failed. Terminal response code : {1} , Terminal response message : {2}";
+            var ProcessFailFormat = "{0} failed. Terminal process code : {1} , Terminal process message : {2}";
+            var ResponseFailFormat = "{0} failed. Terminal response code : {1} , Terminal response message : {2}";
 
             using (var poslink = new PosLink())
             {
@@ -43,7 +43,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 {
                     TimeOut = settings.Timeout,
                     BaudRate = settings.BaudRate,
-                    CommType = "UART",
+                    CommType = Constants.CommType,
                     SerialPort = settings.SerialPort,
                 };
 
@@ -67,7 +67,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 if (TerminalResult.Code != ProcessTransResultCode.OK)
                 {
                     //  Process has not succeeded, error with the terminal message queue
-                    MessageToReturn = string.Format(FailFormat0, SDKTransactionType, TerminalResult.Code.ToString(), TerminalResult.Msg);
+                    MessageToReturn = string.Format(ProcessFailFormat, SDKTransactionType, TerminalResult.Code.ToString(), TerminalResult.Msg);
                     LogService.LogError(MessageToReturn);
                     throw new Exception(MessageToReturn);
                 }
@@ -81,9 +81,9 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     throw new Exception(MessageToReturn);
                 }
 
-                if (Response.ResultCode != "000000") //  000000 = Success
+                if (Response.ResultCode != Constants.PaxOK)
                 {
-                    MessageToReturn = string.Format(FailFormat1, SDKTransactionType, Response.ResultCode, Response.ResultTxt);
+                    MessageToReturn = string.Format(ResponseFailFormat, SDKTransactionType, Response.ResultCode, Response.ResultTxt);
                     LogService.LogError(MessageToReturn);
                     throw new Exception(MessageToReturn);
                 }

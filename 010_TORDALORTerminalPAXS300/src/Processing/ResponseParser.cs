@@ -25,7 +25,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (ProcessTransresult == null)
             {
                 string str = "Null process trans response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
 
             if (ProcessTransresult.Code != ProcessTransResultCode.OK)
@@ -37,7 +37,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (PaymentResponse == null)
             {
                 string str = "Null payment response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
             return null;
         }
@@ -59,7 +59,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             // rather than the terminal.
             switch (PaymentResponse.ResultCode)
             {
-                case "000000":
+                case Constants.PaxOK:
                     // On approval the auth code is preferred as Code. An approval with no auth
                     // code falls back to the result code and text.
                     if (!string.IsNullOrEmpty(PaymentResponse.AuthCode))
@@ -75,13 +75,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                     ValidationResult.Reference = PaymentResponse.RefNum;
                     ValidationResult.Status = TransactionStatus.Approved;
                     break;
-                case "000100":
+                case Constants.PaxDecline:
                     ValidationResult.Message = PaymentResponse.Message;
                     ValidationResult.Code = PaymentResponse.HostResponse;
                     ValidationResult.Reference = PaymentResponse.HostCode;
                     ValidationResult.Status = TransactionStatus.Declined;
                     break;
-                case "100002":
+                case Constants.PaxCancel:
                     ValidationResult.Message = PaymentResponse.Message;
                     ValidationResult.Code = PaymentResponse.HostResponse;
                     ValidationResult.Reference = PaymentResponse.HostCode;
@@ -109,7 +109,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (manageResponse == null)
             {
                 string str = "Null payment response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
             return null;
         }
@@ -119,7 +119,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (ProcessTransresult == null)
             {
                 string str = "Null process trans response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
 
             if (ProcessTransresult.Code != ProcessTransResultCode.OK)
@@ -149,7 +149,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             string ResultCode = manageResponse.ResultCode;
             switch (ResultCode)
             {
-                case "000000":
+                case Constants.PaxOK:
                     {
                         ValidationResult.Message = manageResponse.ResultTxt;
                         ValidationResult.Code = manageResponse.ResultCode;
@@ -171,7 +171,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (ProcessTransresult == null)
             {
                 string str = "Null process trans response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
             if (ProcessTransresult.Code != ProcessTransResultCode.OK)
             {
@@ -181,7 +181,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (Response == null)
             {
                 string str = "Null payment response from terminal";
-                return new ValidationResult { Code = "999999", Message = str, Status = TransactionStatus.Failed };
+                return new ValidationResult { Code = Constants.TORDALORTerminalErr, Message = str, Status = TransactionStatus.Failed };
             }
 
             return null;
@@ -204,13 +204,13 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
 
             switch (Response.ResultCode)
             {
-                case "000000":
+                case Constants.PaxOK:
                     ValidationResult.Message = Response.ResultTxt;
                     ValidationResult.Code = Response.ResultCode;
                     ValidationResult.Status = TransactionStatus.Approved;
                     ValidationResult.Reference = Response.HostCode;
                     break;
-                case "000100":
+                case Constants.PaxDecline:
                     ValidationResult.Message = Response.Message;
                     ValidationResult.Code = Response.HostResponse;
                     ValidationResult.Status = TransactionStatus.Declined;
@@ -371,7 +371,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             if (el.XPathSelectElement("TipAmount") == null)
                 return null;
             decimal.TryParse(el.XPathSelectElement("//TipAmount").Value, out decimal amount);
-            return (decimal?)(amount / 100M);
+            return amount / 100M;
         }
         /// <summary>
         /// Unlisted codes, including "3", and a missing element give a null entry mode.

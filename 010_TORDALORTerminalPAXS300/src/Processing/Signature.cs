@@ -50,20 +50,20 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
             {
                 if (Response != null)
                 {
-                    if (Response.ResultCode.Equals("000000", StringComparison.Ordinal))
+                    if (Response.ResultCode.Equals(Constants.PaxOK, StringComparison.Ordinal))
                     {
                         // The terminal saved the signature under SigSavePath with this name. The
                         // name is used as is for the source file, and ".jpg" is appended for the
                         // converted copy.
                         string fileName = Response.SigFileName;
                         string pngFile = $"{SignatureFilePath}{fileName}";
-                        string jpgFile = $"{SignatureFilePath}{fileName}.{"jpg"}";
+                        string jpgFile = $"{SignatureFilePath}{fileName}.{Constants.SignatureFileType}";
                         try
                         {
                             // If conversion throws, only the source file is removed, because the
                             // JPG may not exist yet; the rethrow is caught and logged by the outer
                             // handler.
-                            manageRequest.ConvertSigToPic(pngFile, "jpg", jpgFile);
+                            manageRequest.ConvertSigToPic(pngFile, Constants.SignatureFileType, jpgFile);
                         }
                         catch
                         {
@@ -112,7 +112,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 {
                     CommSetting CommSetting = new CommSetting();
                     CommSetting.BaudRate = settings.BaudRate;
-                    CommSetting.CommType = "UART";
+                    CommSetting.CommType = Constants.CommType;
                     CommSetting.SerialPort = settings.SerialPort;
                     CommSetting.TimeOut = settings.Timeout;
                     Terminal.CommSetting = CommSetting;

@@ -19,9 +19,9 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
         private ILogService logService;
         private Signature Signature = new Signature();
         
-        public Transaction(ILogService l)
+        public Transaction(ILogService logService)
         {
-            logService = l;
+            this.logService = logService;
         }
         
         /// <summary>
@@ -39,7 +39,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 {
                     CommSetting CommSetting = new CommSetting();
                     CommSetting.BaudRate = terminalSettings.BaudRate;
-                    CommSetting.CommType = "UART";
+                    CommSetting.CommType = Constants.CommType;
                     CommSetting.SerialPort = terminalSettings.SerialPort;
                     CommSetting.TimeOut = terminalSettings.Timeout;
                     posLink.CommSetting = CommSetting;

@@ -28,7 +28,7 @@ namespace TORDALOR.Terminal.PAX.S300.Processing
                 CommSetting CommSetting = new CommSetting();
                 CommSetting.TimeOut = settings.Timeout;
                 CommSetting.SerialPort = settings.SerialPort;
-                CommSetting.CommType = "UART";
+                CommSetting.CommType = Constants.CommType;
                 CommSetting.BaudRate = settings.BaudRate;
                 posLink.CommSetting = CommSetting;
                 posLink.PaymentRequest = PaymentRequest;
