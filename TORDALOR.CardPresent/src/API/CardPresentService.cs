@@ -18,11 +18,11 @@ namespace TORDALOR.CardPresent.API
     /// <summary>
     /// Implements the CardPresent API interface for unmanaged controls
     /// </summary>
-    [global::System.Runtime.InteropServices.ComVisible(true)]
-    [global::System.Runtime.InteropServices.ClassInterface(global::System.Runtime.InteropServices.ClassInterfaceType.None)]
-    [global::System.Runtime.InteropServices.ComSourceInterfaces(typeof(ICardPresentServiceEvents))]
-    [global::System.Runtime.InteropServices.Guid("4039888D-2D0A-4308-BB87-9602F4ABF20F")]
-    [global::System.Runtime.InteropServices.ProgId("TORDALOR.CardPresent.CardPresentService")]
+    [ComVisible(true)]
+    [ClassInterface(ClassInterfaceType.None)]
+    [ComSourceInterfaces(typeof(ICardPresentServiceEvents))]
+    [Guid("4039888D-2D0A-4308-BB87-9602F4ABF20F")]
+    [ProgId("TORDALOR.CardPresent.CardPresentService")]
     public class CardPresentService : ICardPresentService
     {
         /// <summary>
@@ -242,13 +242,13 @@ namespace TORDALOR.CardPresent.API
                         if (key.StartsWith("API"))
                         {
                             // Remove qualifier
-                            var k = key.Substring(4);
+                            var settingKey = key.Substring(4);
 
                             // If no existing setting value defined
-                            if (settingsDictionary.Get(k) == null)
+                            if (settingsDictionary.Get(settingKey) == null)
                             {
                                 // Add merged value
-                                settingsDictionary.Add(k, result[key]);
+                                settingsDictionary.Add(settingKey, result[key]);
                             }
                         }
                         else
