@@ -7,8 +7,6 @@ using System.Runtime.InteropServices;
 
 namespace TORDALOR.CardPresent.Terminals
 {
-    using IntPtr = System.IntPtr;
-    using String = System.String;
     using uint32 = System.UInt32;
 
     public class SignatureValidator : ISignatureValidator
